@@ -156,6 +156,11 @@ namespace WelnoRio
             btnAbout.TabIndex = 1;
             header.Controls.Add(btnAbout);
 
+            Button btnCopy = MakeButton("Copy Results", 645, 12, 150, 36, false);
+            btnCopy.Click += delegate { CopyResults(); };
+            btnCopy.TabIndex = 2;
+            header.Controls.Add(btnCopy);
+
             Label title = new Label();
             title.Text = "Daily Interest & Payoff Calculator Pro";
             title.Font = new Font("Segoe UI", 21, FontStyle.Bold);
@@ -589,7 +594,7 @@ namespace WelnoRio
             string raw = txtRate.Text.Trim();
             if (string.IsNullOrWhiteSpace(raw)) return;
             decimal value;
-            if (decimal.TryParse(raw.Replace("%", ""), NumberStyles.Number, CultureInfo.InvariantCulture, out value) && value >= 0)
+            if (decimal.TryParse(raw.Replace("%", ""), NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value) && value >= 0)
                 txtRate.Text = value.ToString("0.000", CultureInfo.InvariantCulture) + "%";
         }
 
@@ -850,7 +855,7 @@ namespace WelnoRio
             { SetStatus("Enter a valid principal balance.", true); return false; }
             // The rate is a percentage: 8.5 means 8.5 percent and is divided by 100 below. Only
             // the percent sign is stripped, so a comma inside the rate makes the parse fail.
-            if (!decimal.TryParse(txtRate.Text.Replace("%", ""), NumberStyles.Number, CultureInfo.InvariantCulture, out rate) || rate < 0)
+            if (!decimal.TryParse(txtRate.Text.Replace("%", ""), NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out rate) || rate < 0)
             { SetStatus("Enter a valid annual interest rate.", true); return false; }
             DateTime start = dtStart.Value.Date;
             DateTime end = dtEnd.Value.Date;
