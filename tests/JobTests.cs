@@ -4,6 +4,8 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -193,16 +195,21 @@ namespace WelnoRio.Tests
             using (MainForm form = App.Start())
             {
                 App.Click(form, "Test Data");
-                int pages = -1;
+                int pages = -1, inked = 0;
                 App.Answer("Print Preview - Daily Interest & Payoff Worksheet", dialog =>
                 {
                     Array infos = App.Field<Array>(((PrintPreviewDialog)dialog).PrintPreviewControl, "page_infos");
                     pages = infos == null ? 0 : infos.Length;
+                    Bitmap page = (Bitmap)((PreviewPageInfo)infos.GetValue(0)).Image;
+                    for (int x = 0; x < page.Width; x += 3)
+                        for (int y = 0; y < page.Height; y += 3)
+                            if (page.GetPixel(x, y).GetBrightness() < 0.5f) inked++;
                     dialog.Close();
                 });
                 App.Click(form, "Print Preview");
 
                 Assert.Equal(1, pages);
+                Assert.True(inked > 0);
                 Assert.Equal("Print preview closed.", App.Text(form, "lblStatus"));
             }
         }
