@@ -854,7 +854,8 @@ namespace WelnoRio
             if (!decimal.TryParse(txtPrincipal.Text.Replace(",", "").Replace("$", ""), NumberStyles.Number, CultureInfo.InvariantCulture, out principal) || principal < 0)
             { SetStatus("Enter a valid principal balance.", true); return false; }
             // The rate is a percentage: 8.5 means 8.5 percent and is divided by 100 below. Only
-            // the percent sign is stripped, so a comma inside the rate makes the parse fail.
+            // the percent sign is stripped and thousands separators are not allowed, so a comma
+            // inside the rate makes the parse fail.
             if (!decimal.TryParse(txtRate.Text.Replace("%", ""), NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out rate) || rate < 0)
             { SetStatus("Enter a valid annual interest rate.", true); return false; }
             DateTime start = dtStart.Value.Date;
