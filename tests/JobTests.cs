@@ -30,15 +30,7 @@ namespace WelnoRio.Tests
         {
             string data = App.NewUser();
             string banner = null;
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-            timer.Interval = 300;
-            timer.Tick += delegate
-            {
-                MainForm form = Application.OpenForms.OfType<MainForm>().FirstOrDefault();
-                if (form == null) return;
-                timer.Stop(); banner = App.Text(form, "lblTrial"); form.Close();
-            };
-            timer.Start();
+            App.Answer("Daily Interest & Payoff Calculator Pro", form => { banner = App.Text((MainForm)form, "lblTrial"); form.Close(); });
             typeof(MainForm).Assembly.GetType("WelnoRio.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
 
             Assert.Equal("Evaluation Version — 4 uses remaining", banner);
