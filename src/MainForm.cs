@@ -952,7 +952,7 @@ namespace WelnoRio
             {
                 Borrower = txtBorrower.Text.Trim(), Account = txtAccount.Text.Trim(),
                 Principal = txtPrincipal.Text.Trim(), Rate = txtRate.Text.Trim(),
-                StartDate = dtStart.Value.ToString("MM/dd/yyyy"), EndDate = dtEnd.Value.ToString("MM/dd/yyyy"),
+                StartDate = dtStart.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), EndDate = dtEnd.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture),
                 Adjustments = txtAdjustment.Text.Trim(), Basis = cboBasis.SelectedItem.ToString(), IncludeStart = chkStart.Checked, IncludeEnd = chkEnd.Checked, Notes = txtNotes.Text,
                 SavedAt = DateTime.Now
             };
@@ -1008,15 +1008,15 @@ namespace WelnoRio
         }
 
         /// <summary>
-        /// Restores the fields from a saved entry and recalculates. Dates are parsed with the
-        /// current culture, and a date that will not parse leaves the picker unchanged.
+        /// Restores the fields from a saved entry and recalculates. Dates are parsed month-first with
+        /// the invariant culture, and a date that will not parse leaves the picker unchanged.
         /// </summary>
         void ApplySaved(SavedCalculation s)
         {
             txtBorrower.Text = s.Borrower; txtAccount.Text = s.Account; txtPrincipal.Text = s.Principal; txtRate.Text = s.Rate;
             DateTime start, end;
-            if (DateTime.TryParse(s.StartDate, out start)) dtStart.Value = start;
-            if (DateTime.TryParse(s.EndDate, out end)) dtEnd.Value = end;
+            if (DateTime.TryParse(s.StartDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out start)) dtStart.Value = start;
+            if (DateTime.TryParse(s.EndDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out end)) dtEnd.Value = end;
             txtAdjustment.Text = string.IsNullOrWhiteSpace(s.Adjustments) ? "0.00" : s.Adjustments; cboBasis.SelectedItem = s.Basis; chkStart.Checked = s.IncludeStart;
             chkEnd.Checked = s.IncludeEnd; txtNotes.Text = s.Notes; Calculate(false);
             // This status is set after Calculate, so it replaces whatever message Calculate wrote.
@@ -1314,17 +1314,19 @@ namespace WelnoRio
             {
                 return;
             }
-            PrintDocument doc = new PrintDocument();
-            doc.DocumentName = "Daily Interest & Payoff Worksheet";
-            doc.PrintPage += PrintPage;
-            using (PrintDialog dialog = new PrintDialog())
+            using (PrintDocument doc = new PrintDocument())
             {
-                // UseEXDialog selects the newer style of Windows print dialog.
-                dialog.Document = doc; dialog.UseEXDialog = true;
-                if (dialog.ShowDialog(this) == DialogResult.OK)
+                doc.DocumentName = "Daily Interest & Payoff Worksheet";
+                doc.PrintPage += PrintPage;
+                using (PrintDialog dialog = new PrintDialog())
                 {
-                    try { doc.Print(); SetStatus("Worksheet sent to printer.", false); }
-                    catch (Exception ex) { MessageBox.Show(this, "Printing failed:\r\n\r\n" + ex.Message, "Print", MessageBoxButtons.OK, MessageBoxIcon.Error); }
+                    // UseEXDialog selects the newer style of Windows print dialog.
+                    dialog.Document = doc; dialog.UseEXDialog = true;
+                    if (dialog.ShowDialog(this) == DialogResult.OK)
+                    {
+                        try { doc.Print(); SetStatus("Worksheet sent to printer.", false); }
+                        catch (Exception ex) { MessageBox.Show(this, "Printing failed:\r\n\r\n" + ex.Message, "Print", MessageBoxButtons.OK, MessageBoxIcon.Error); }
+                    }
                 }
             }
         }
@@ -1358,8 +1360,8 @@ namespace WelnoRio
             // Total box is 600 wide and 55 high; the amount is drawn 420 units in from the left
             // edge so it lines up on the right side of the box.
             e.Graphics.DrawRectangle(Pens.SteelBlue, x, y, 600, 55);
-            e.Graphics.DrawString("TOTAL PAYOFF", new Font("Segoe UI", 12, FontStyle.Bold), blue, x + 12, y + 15);
-            e.Graphics.DrawString(lastTotal.ToString("C2"), new Font("Segoe UI", 15, FontStyle.Bold), Brushes.DarkGreen, x + 420, y + 12);
+            using (Font totalLabelFont = new Font("Segoe UI", 12, FontStyle.Bold)) e.Graphics.DrawString("TOTAL PAYOFF", totalLabelFont, blue, x + 12, y + 15);
+            using (Font totalFont = new Font("Segoe UI", 15, FontStyle.Bold)) e.Graphics.DrawString(lastTotal.ToString("C2"), totalFont, Brushes.DarkGreen, x + 420, y + 12);
             y += 80;
 
             if (!string.IsNullOrWhiteSpace(txtNotes.Text))

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -159,6 +160,14 @@ namespace WelnoRio.Tests
                 Assert.Equal("Jordan Miller", App.Text(form, "txtBorrower"));
                 Assert.Equal("$54,136.41", App.Text(form, "lblTotal"));
                 Assert.Equal("Saved calculation opened.", App.Text(form, "lblStatus"));
+
+                // A day-first culture saves and reopens the same month-first dates.
+                CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+                App.Click(form, "Save"); App.Click(form, "New");
+                App.Answer("Saved Calculations", dialog => { App.Find<ListBox>(dialog, b => true).SelectedIndex = 0; App.Click(dialog, "Open"); });
+                App.Click(form, "Open Saved");
+                Assert.Equal("09/01/2026", ReadSaved(data).First().StartDate);
+                Assert.Equal("37", App.Text(form, "lblDays"));
             }
         }
 
