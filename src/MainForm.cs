@@ -1340,7 +1340,7 @@ namespace WelnoRio
         {
             float x = e.MarginBounds.Left, y = e.MarginBounds.Top;
             Font titleFont = new Font("Segoe UI", 18, FontStyle.Bold), headFont = new Font("Segoe UI", 10, FontStyle.Bold), bodyFont = new Font("Segoe UI", 10F);
-            Brush black = Brushes.Black; Brush blue = new SolidBrush(Color.FromArgb(23, 52, 95));
+            Brush blue = new SolidBrush(Color.FromArgb(23, 52, 95));
             e.Graphics.DrawString("Daily Interest & Payoff Worksheet", titleFont, blue, x, y); y += 38;
             e.Graphics.DrawString("Prepared with Daily Interest & Payoff Calculator Pro • WelnoRio.com", bodyFont, Brushes.DimGray, x, y); y += 24;
             e.Graphics.DrawString("Prepared Date: " + DateTime.Now.ToString("MM/dd/yyyy"), bodyFont, Brushes.DimGray, x, y); y += 32;
@@ -1366,10 +1366,10 @@ namespace WelnoRio
 
             if (!string.IsNullOrWhiteSpace(txtNotes.Text))
             {
-                e.Graphics.DrawString("Notes", headFont, black, x, y); y += 22;
+                e.Graphics.DrawString("Notes", headFont, Brushes.Black, x, y); y += 22;
                 // Drawing into a 600x90 rectangle wraps the notes and clips anything taller than
                 // 90; y then moves 100 whatever the notes' length.
-                e.Graphics.DrawString(txtNotes.Text, bodyFont, black, new RectangleF(x, y, 600, 90)); y += 100;
+                e.Graphics.DrawString(txtNotes.Text, bodyFont, Brushes.Black, new RectangleF(x, y, 600, 90)); y += 100;
             }
             int denominator = lastBasis == "Actual/360" ? 360 : lastBasis == "Actual/366" ? 366 : 365;
             e.Graphics.DrawString("Interest formula: Principal × Annual Rate ÷ " + denominator + " × " + lastDays + " day(s).", bodyFont, Brushes.DimGray, x, y);
@@ -1379,7 +1379,7 @@ namespace WelnoRio
             e.HasMorePages = false;
             // The fonts and the custom brush are created for each page and disposed here.
             // Brushes.Black and the other stock brushes are shared and must not be disposed.
-            titleFont.Dispose(); headFont.Dispose(); bodyFont.Dispose(); ((SolidBrush)blue).Dispose();
+            titleFont.Dispose(); headFont.Dispose(); bodyFont.Dispose(); blue.Dispose();
         }
 
         /// <summary>
