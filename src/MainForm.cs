@@ -115,7 +115,7 @@ namespace WelnoRio
         void BuildUi()
         {
             Color navy = Color.FromArgb(16, 43, 83), blue = Color.FromArgb(36, 103, 213), pale = Color.FromArgb(242, 248, 255);
-            Color headerBlue = Color.FromArgb(248, 252, 255), body = Color.FromArgb(52, 79, 112);
+            Color readOnlyBlue = Color.FromArgb(248, 252, 255), body = Color.FromArgb(52, 79, 112);
 
             Panel header = new Panel();
             header.Dock = DockStyle.Top;
@@ -277,7 +277,7 @@ namespace WelnoRio
             // Read-only display of the day count. Calculate fills it and NewCalculation clears it;
             // it is never parsed back.
             txtDays.ReadOnly = true;
-            txtDays.BackColor = headerBlue;
+            txtDays.BackColor = readOnlyBlue;
 
             AddLabel(grpLoan, "Payoff Adjustment", 18, 293);
             PlaceText(txtAdjustment, grpLoan, 18, 316, 295);
@@ -1240,44 +1240,44 @@ namespace WelnoRio
             List<long> offsets = new List<long>();
             using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
             {
-                Action<string> W = delegate(string s)
+                Action<string> write = delegate(string s)
                 {
                     byte[] bytes = enc.GetBytes(s); fs.Write(bytes, 0, bytes.Length);
                 };
-                W("%PDF-1.4\n");
-                W("%WelnoRio\n");
+                write("%PDF-1.4\n");
+                write("%WelnoRio\n");
                 // Index 0 is a placeholder so that offsets[n] matches object n; object 0 is the
                 // free-list head written separately below.
                 offsets.Add(0L); offsets.Add(fs.Position);
-                W("1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n");
+                write("1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n");
                 offsets.Add(fs.Position);
-                W("2 0 obj\n<< /Type /Pages /Kids [3 0 R] /Count 1 >>\nendobj\n");
+                write("2 0 obj\n<< /Type /Pages /Kids [3 0 R] /Count 1 >>\nendobj\n");
                 offsets.Add(fs.Position);
                 // MediaBox 612x792 points is a US Letter page, which the coordinates used in
                 // WritePayoffPdf assume.
-                W("3 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] ");
-                W("/Resources << /Font << /F1 4 0 R /F2 5 0 R >> >> /Contents 6 0 R >>\nendobj\n");
+                write("3 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] ");
+                write("/Resources << /Font << /F1 4 0 R /F2 5 0 R >> >> /Contents 6 0 R >>\nendobj\n");
                 offsets.Add(fs.Position);
                 // F1 and F2 are the resource names that PdfText refers to: F1 is Helvetica and F2
                 // is Helvetica-Bold.
-                W("4 0 obj\n<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>\nendobj\n");
+                write("4 0 obj\n<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>\nendobj\n");
                 offsets.Add(fs.Position);
-                W("5 0 obj\n<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica-Bold /Encoding /WinAnsiEncoding >>\nendobj\n");
+                write("5 0 obj\n<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica-Bold /Encoding /WinAnsiEncoding >>\nendobj\n");
                 offsets.Add(fs.Position);
                 // /Length must be exactly the stream byte count between "stream\n" and the
                 // end-of-line before "endstream".
-                W("6 0 obj\n<< /Length " + contentBytes.Length + " >>\nstream\n");
+                write("6 0 obj\n<< /Length " + contentBytes.Length + " >>\nstream\n");
                 fs.Write(contentBytes, 0, contentBytes.Length);
-                W("\nendstream\nendobj\n");
+                write("\nendstream\nendobj\n");
                 // Recorded before the table is written, because startxref in the trailer must
                 // point to the byte where "xref" begins.
                 long xrefPos = fs.Position;
-                W("xref\n0 7\n");
-                W("0000000000 65535 f \n");
+                write("xref\n0 7\n");
+                write("0000000000 65535 f \n");
                 // Each entry is a ten-digit zero-padded offset, a generation number, 'n' and a
                 // space-newline, which keeps every entry at 20 bytes.
-                for (int i = 1; i <= 6; i++) W(offsets[i].ToString("0000000000") + " 00000 n \n");
-                W("trailer\n<< /Size 7 /Root 1 0 R >>\nstartxref\n" + xrefPos + "\n%%EOF\n");
+                for (int i = 1; i <= 6; i++) write(offsets[i].ToString("0000000000") + " 00000 n \n");
+                write("trailer\n<< /Size 7 /Root 1 0 R >>\nstartxref\n" + xrefPos + "\n%%EOF\n");
             }
         }
 
